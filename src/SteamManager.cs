@@ -112,7 +112,10 @@ class SteamManager : MonoBehaviour {
 			SteamClient.SetWarningMessageHook(m_SteamAPIWarningMessageHook);
 		}
 		
-
+		if (m_UserAchievementStored == null) {
+			m_GameID = new CGameID(SteamUtils.GetAppID());
+			m_UserAchievementStored = Callback<UserAchievementStored_t>.Create(OnAchievementStored);
+		}
 	}
 
 	private void OnDestroy() 
